@@ -214,6 +214,26 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             Init(width, height, format);
         }
 
+        /// <summary>
+        /// Copies the rectangle row by row from memory laid out as this buffer, and marks it changed.
+        /// </summary>
+        public void CopyFrom(IntPtr source, Rectangle rectangle)
+        {
+            lock (_lock)
+            {
+                CheckDisposed();
+                CheckSize(rectangle);
+                int rowLength = rectangle.Width * _bytesPerPixel;
+                for (int y = rectangle.Top; y < rectangle.Bottom; y++)
+                {
+                    int offset = (y * _width + rectangle.Left) * _bytesPerPixel;
+                    System.Buffer.MemoryCopy((sbyte*)source + offset, _pointer + offset, rowLength, rowLength);
+                }
+                _changedRect = rectangle;
+                _isChanged = true;
+            }
+        }
+
         private void CheckDisposed()
         {
             if (_isDisposed)

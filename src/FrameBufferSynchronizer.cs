@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 
 namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
@@ -13,6 +14,11 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             // The rectangle is copied by value, but only the frame buffer pointer is kept, so that
             // buffer must outlive this object.
             m_rectangle = *rectangle;
+        }
+
+        public void Synchronize(IBitmapBuffer bitmapBuffer)
+        {
+            bitmapBuffer.CopyFrom((IntPtr)m_fb->m_buffer, m_rectangle);
         }
 
         private FrameBuffer* m_fb;
