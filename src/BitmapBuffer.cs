@@ -130,13 +130,13 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
         }
 
         /// <summary>
-        /// Always counts 4 bytes per pixel whatever the format, e.g. 800 x 600 gives 1,920,000.
+        /// Gets length of buffer in bytes: width x height x bytes per pixel.
         /// </summary>
         public int Lenght
         {
             get
             {
-                return _height * _width * 4;
+                return _height * _width * _bytesPerPixel;
             }
         }
 

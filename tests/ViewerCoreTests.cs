@@ -42,6 +42,8 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Tests
             Assert.Equal(0x00030201, Marshal.ReadInt32(m_buffer.Buffer, 4));
             Assert.Equal(0x00060504, Marshal.ReadInt32(m_buffer.Buffer, 12));
             Assert.Throws<InvalidOperationException>(() => m_buffer.CopyFrom(m_buffer.Buffer, new Rectangle(1, 1, 2, 1)));
+            m_buffer.SetProperties(2, 2, 24);
+            Assert.Equal(12, m_buffer.Lenght);
             m_buffer.Dispose();
             Assert.Throws<ObjectDisposedException>(() => m_buffer.SetProperties(2, 2, 32));
         }
