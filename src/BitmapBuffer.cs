@@ -69,10 +69,9 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             lock (_lock)
             {
             }
-            sbyte* pointer = _pointer;
-            if (pointer != null)
+            if (_pointer != null)
             {
-                Marshal.FreeHGlobal((IntPtr)pointer);
+                Marshal.FreeHGlobal((IntPtr)_pointer);
                 _pointer = null;
             }
         }
@@ -181,10 +180,9 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             lock (_lock)
             {
             }
-            sbyte* pointer = _pointer;
-            if (pointer != null)
+            if (_pointer != null)
             {
-                Marshal.FreeHGlobal((IntPtr)pointer);
+                Marshal.FreeHGlobal((IntPtr)_pointer);
                 _pointer = null;
             }
             Init(width, height, bitsPerPixel);
@@ -205,10 +203,9 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             lock (_lock)
             {
             }
-            sbyte* pointer = _pointer;
-            if (pointer != null)
+            if (_pointer != null)
             {
-                Marshal.FreeHGlobal((IntPtr)pointer);
+                Marshal.FreeHGlobal((IntPtr)_pointer);
                 _pointer = null;
             }
             Init(width, height, format);
@@ -252,7 +249,7 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             {
                 throw new InvalidOperationException("Bitmap buffer is not initialized");
             }
-            if ((((rectangle.Left < 0) || (rectangle.Top < 0)) || (rectangle.Right > _width)) || (rectangle.Bottom > _height))
+            if (rectangle.Left < 0 || rectangle.Top < 0 || rectangle.Right > _width || rectangle.Bottom > _height)
             {
                 throw new InvalidOperationException("Bitmap buffer does not contain whole rectangle");
             }
@@ -276,9 +273,8 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             _isChanged = false;
             _bitsPerPixel = bitsPerPixel;
             // Rounds bits up to whole bytes, e.g. 24 gives 3, 15 gives 2 and 1 gives 1.
-            int num = (7 + bitsPerPixel) / 8;
-            _bytesPerPixel = num;
-            _pointer = (sbyte*)Marshal.AllocHGlobal(((num * width) * height));
+            _bytesPerPixel = (7 + bitsPerPixel) / 8;
+            _pointer = (sbyte*)Marshal.AllocHGlobal(_bytesPerPixel * width * height);
         }
 
         private void Init(int width, int height, PixelFormat format)
@@ -287,11 +283,9 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             _height = height;
             _isChanged = false;
             // Size in bits, e.g. Format24bppRgb gives 24, which rounds to 3 bytes per pixel.
-            int num = Image.GetPixelFormatSize(format);
-            _bitsPerPixel = num;
-            num = (num + 7) / 8;
-            _bytesPerPixel = num;
-            _pointer = (sbyte*)Marshal.AllocHGlobal(((_height * _width) * num));
+            _bitsPerPixel = Image.GetPixelFormatSize(format);
+            _bytesPerPixel = (_bitsPerPixel + 7) / 8;
+            _pointer = (sbyte*)Marshal.AllocHGlobal(_height * _width * _bytesPerPixel);
         }
 
         private sbyte* _pointer = null;
