@@ -261,9 +261,9 @@ namespace GalreRo.RemoteCoreSDK.Viewer.Implementation
             _height = height;
             _isChanged = false;
             // 32 bits, that is 4 bytes per pixel.
-            _bitsPerPixel = 0x20;
+            _bitsPerPixel = 32;
             _bytesPerPixel = 4;
-            _pointer = (sbyte*)Marshal.AllocHGlobal(width * height * 4);
+            _pointer = (sbyte*)Marshal.AllocHGlobal(width * height * _bytesPerPixel);
         }
 
         private void Init(int width, int height, int bitsPerPixel)
